@@ -1,0 +1,14 @@
+namespace SelreNix.Core
+{
+    /// <summary>
+    /// Auto generated file, do not edit
+    /// </summary>
+    public enum UnitPurchaseType
+    {
+   
+        BuyInCity,
+        LeaderCityBonus,
+        BuyInPort,
+        Embarked,
+    }
+}
