@@ -6,8 +6,6 @@ using System.Linq;
 
 namespace SelreNix.Core
 {
-    public delegate void BattleEventHandler(object sender, BattleEventArgs e);
-
     /// <summary>
     /// Rules engine state for one battle. Holds players, map, turn counter and move history,
     /// applies moves and raises an event for each one while FireEvents is true.
@@ -1348,9 +1346,9 @@ namespace SelreNix.Core
                     case BattleType.Conquer2:
                         if (this.CurrentTurnNumber > this.TotalBattleTurns)
                         {
-                            // The ordering is ascending, so index 0 is the player with the fewest
-                            // capitals and points.
-                            playerId = this.PlayerCapitalsOrdered()[0].OwningPlayerId;
+                            // The ordering is ascending, so the last player leads with the most
+                            // capitals, then points.
+                            playerId = this.PlayerCapitalsOrdered().Last().OwningPlayerId;
                             return true;
                         }
 
@@ -1359,9 +1357,9 @@ namespace SelreNix.Core
                     case BattleType.Empire:
                         if (this.CurrentTurnNumber > this.TotalBattleTurns)
                         {
-                            // The ordering is ascending, so index 0 is the player with the fewest
-                            // cities and points.
-                            playerId = this.PlayerCitiesOrdered()[0].OwningPlayerId;
+                            // The ordering is ascending, so the last player leads with the most
+                            // cities, then points.
+                            playerId = this.PlayerCitiesOrdered().Last().OwningPlayerId;
                             return true;
                         }
                         break;

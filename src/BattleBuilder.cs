@@ -159,6 +159,12 @@ namespace SelreNix.Core
                 battle.EventHandlers += ait1.TurnCompleteSink;
             }
 
+            // Every player, human and AI, starts with a city and a unit.
+            foreach (var player in players)
+            {
+                MapBuilder.RandomStartingCityForPlayer(player, battle);
+            }
+
             return battle;
         }
 

@@ -8,8 +8,8 @@ namespace SelreNix.Core
 {
     /// <summary>
     /// Bot player that waits until it is the next challenger in a battle, joins it, and then plays
-    /// its moves with AiOne whenever it is its turn. Play blocks the calling thread until Stop is
-    /// called.
+    /// its moves with AiOne whenever it is its turn, until the battle concludes. Play blocks the
+    /// calling thread until Stop is called.
     /// </summary>
     public class FullyAutomatedPlayer
     {        
@@ -118,8 +118,9 @@ namespace SelreNix.Core
                     {
                         PlayerBattleContext pbc = battle.GetPlayerContext(GameClient.PlayerId);
                         // A new AiOne is created for each turn, so no AI state carries over
-                        // between turns.
-                        if (battle.CurrentPlayer == pbc.OwningPlayerId)
+                        // between turns. A concluded battle is not played on.
+                        string winner;
+                        if (battle.CurrentPlayer == pbc.OwningPlayerId && !battle.IsBattleConcluded(out winner))
                         {
                             Debug.WriteLine("Play Moves " + GameClient.PlayerId);
                             AiOne ai = new AiOne(battle, pbc);

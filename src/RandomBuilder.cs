@@ -10,8 +10,8 @@ namespace SelreNix.Core
 
 		public static Unit Build(PlayerBattleContext pbc, string suppliedByCity)
 		{
-			// Picks from the first six UnitTypeId values only, 0 to 5.
-			UnitTypeId randomUnit = (UnitTypeId)Random.Next(0, 6);
+			// Picks from the first five real unit types only, 1 to 5; 0 is None.
+			UnitTypeId randomUnit = (UnitTypeId)Random.Next(1, 6);
 			Unit newUnit = Unit.CreateUnit(randomUnit, pbc, suppliedByCity, false);
 			return newUnit;
 		}

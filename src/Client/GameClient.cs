@@ -386,26 +386,26 @@ namespace SelreNix.Core.Client
         }
 
         /// <summary>
-        /// The list is only stored when a handler is subscribed, so without a listener
-        /// AllPlayerBattles keeps its old value.
+        /// The list is stored first, so AllPlayerBattles holds it whether or not a handler is
+        /// subscribed; then the event is raised.
         /// </summary>
         public override void GetBattleListResult(SelreNix.Core.Models.GetBattleListResult result)
         {
+            _allPlayerBattles = result.Battles;
             if (MacroEventHandlers != null)
             {
-                _allPlayerBattles = result.Battles;
                 MacroEventHandlers(this, new MacroEventArgs { Type = MacroEventType.GetBattleListCompleted, Success = true });
             }
         }
 
         /// <summary>
-        /// As with battles, challenges are only stored when a handler is subscribed.
+        /// As with battles, challenges are stored before the event is raised.
         /// </summary>
         public override void GetChallengesListResult(GetChallengeListResult result)
         {
+            _challenges = result.Challenges;
             if (MacroEventHandlers != null)
             {
-                _challenges = result.Challenges;
                 MacroEventHandlers(this, new MacroEventArgs { Type = MacroEventType.GetChallengeListCompleted, Success = true });
             }
         }

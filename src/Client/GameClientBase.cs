@@ -87,6 +87,12 @@ namespace SelreNix.Core.Client
                         LogonResult(eventData);
                         break;
                     }
+                case MessageCode.RegisterAnonChallengeResult:
+                    {
+                        var eventData = SerializationUtils.Inflate<RegisterAnonChallengeResult>(body);
+                        RegisterAnonChallengeResult(eventData);
+                        break;
+                    }
                 case MessageCode.RegisterNamedChallengeResult:
                     {
                         var eventData = SerializationUtils.Inflate<RegisterNamedChallengeResult>(body);

@@ -4,11 +4,10 @@ using System;
 namespace SelreNix.Core.Client
 {
     /// <summary>
-    /// Type and Data are plain strings, so the handler interprets them.
+    /// Data is a plain string, so the handler interprets it.
     /// </summary>
-    public class GameEventArgs:EventArgs
+    public partial class GameEventArgs:EventArgs
     {
-        public string Type { get; set; }
         public string Data { get; set; }
         public GameEventArgs()
         {

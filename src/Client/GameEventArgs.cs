@@ -5,7 +5,7 @@ namespace SelreNix.Core.Client
     /// <summary>
     /// Carries at most one payload, chosen by Type; the other data property is left null.
     /// </summary>
-    public class GameEventArgs : EventArgs
+    public partial class GameEventArgs : EventArgs
     {
         public GameEventType Type { get; set; }
 

@@ -4,12 +4,10 @@ using System;
 namespace SelreNix.Core.Client
 {
     /// <summary>
-    /// Mirrors GameEventArgs; Type and Data are plain strings left to the handler.
+    /// Mirrors GameEventArgs; Type and Data are declared in the other part.
     /// </summary>
-    public class MacroEventArgs:EventArgs
+    public partial class MacroEventArgs:EventArgs
     {
-        public string Type { get; set; }
-        public string Data { get; set; }
         public MacroEventArgs()
         {
 

@@ -5,7 +5,7 @@ namespace SelreNix.Core.Client
     /// <summary>
     /// Data is untyped, so handlers must cast it according to Type.
     /// </summary>
-    public class MacroEventArgs : EventArgs
+    public partial class MacroEventArgs : EventArgs
     {
         public MacroEventType Type { get; set; }
         public bool Success { get; set; }
