@@ -307,9 +307,9 @@ namespace SelreNix.Core.Client
                     }
                 }
 
-                // An empty queue sends nothing, so turns in which this player made no network move
-                // post no DoMoves message.
-                if (args.Type == BattleEventType.TurnCompleted && _lastPlayedMoves[args.Battle.Id].Count > 0)
+                // Only the player whose turn ended sends, and it sends even an empty queue, so the
+                // server completes every turn of this player's.
+                if (args.Type == BattleEventType.TurnCompleted && args.PlayerContext.OwningPlayerId == _playerId)
                 {
                     var moves = _lastPlayedMoves[args.Battle.Id];
                     DoMoves(args.Battle.Id, _playerId, moves);

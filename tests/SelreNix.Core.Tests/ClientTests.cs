@@ -158,6 +158,12 @@ namespace SelreNix.Core.Tests
             Assert.Equal(annOwn.Units[0].Location, annSeenByBob.Units[0].Location);
             Assert.Equal(annOwn.Technologies, annSeenByBob.Technologies);
             Assert.Equal(annOwn.Treasure, annSeenByBob.Treasure);
+
+            // A turn without a move still reaches the server and the other copy.
+            bobBattle.TurnComplete();
+            ann.GetBattleState(battleId, ann.PlayerId);
+            Assert.Equal(3, annBattle.CurrentTurnNumber);
+            Assert.Equal(ann.PlayerId, annBattle.CurrentPlayer);
         }
 
         [Fact]
