@@ -98,27 +98,25 @@ namespace SelreNix.Core {
 
             // Step 4: upgrade a city and build units in empty cities and ports when there is enough treasure.
             RandomBuilder.RandomUpgradeCity(_playerBattleContext, battle);
-            // Treasure is read once here, so every check below compares against the amount at the
-            // start of this step, not what is left after each purchase.
-            var treasure = _playerBattleContext.Treasure;
+            // Each check below reads the treasure left after the purchases before it.
             foreach (var city in _playerBattleContext.Cities) {
                 // Only buys in a city whose main hex has no unit on it.
                 if (string.IsNullOrEmpty(GetHex(city.Value.MainHex).CurrentUnit)) {
-                    if (treasure >= 2) _battle.BuildUnit(RandomBuilder.GetRandomUnitTypeIdForCity(_playerBattleContext, UnitPurchaseType.BuyInCity), _playerBattleContext.OwningPlayerId, city.Value.MainHex, false, false);
+                    if (_playerBattleContext.Treasure >= 2) _battle.BuildUnit(RandomBuilder.GetRandomUnitTypeIdForCity(_playerBattleContext, UnitPurchaseType.BuyInCity), _playerBattleContext.OwningPlayerId, city.Value.MainHex, false, false);
                 }
                 foreach (var hex in city.Value.HexesOwnedByCity) {
                     var cityHex = battle.Map.GetHex(hex);
-                    // A port on any hex the city owns allows a purchase there.
-                    if (cityHex.BuiltImprovement == ImprovementTypeId.Port) {
-                        if (treasure >= 5) _battle.BuildUnit(RandomBuilder.GetRandomUnitTypeIdForCity(_playerBattleContext, UnitPurchaseType.BuyInPort), _playerBattleContext.OwningPlayerId, cityHex.Id, false, false);
+                    // A port on any hex the city owns allows a purchase there, when no unit stands on it.
+                    if (cityHex.BuiltImprovement == ImprovementTypeId.Port && string.IsNullOrEmpty(cityHex.CurrentUnit)) {
+                        if (_playerBattleContext.Treasure >= 5) _battle.BuildUnit(RandomBuilder.GetRandomUnitTypeIdForCity(_playerBattleContext, UnitPurchaseType.BuyInPort), _playerBattleContext.OwningPlayerId, cityHex.Id, false, false);
                     }
                 }
             }
-            if (treasure > 0) {
+            if (_playerBattleContext.Treasure > 0) {
                 // Step 5: build some random improvements
                 RandomBuilder.BuildRandomImprovement(_playerBattleContext, battle);
             }
-            if (treasure > 0) {
+            if (_playerBattleContext.Treasure > 0) {
                 // Step 6: buy a random technology
                 RandomBuilder.BuyRandomTechnology(_playerBattleContext, battle);
             }

@@ -201,9 +201,9 @@ namespace SelreNix.Core
                 if (unit.IsDeployed)
                 {
                     // The unit's hex is cleared before unit.Location is nulled, because the lookup
-                    // needs the old location.
-                    Hex location = this.Map.GetHex(unit.Location);
-                    location.CurrentUnit = null;
+                    // needs the old location. A destroyed unit has no location and no hex to clear.
+                    if (unit.Location != null)
+                        this.Map.GetHex(unit.Location).CurrentUnit = null;
                     unit.Location = null;
                     unit.IsDestroyed = false;
                     unit.Health = UnitType.LookupUnitType(unit.UnitTypeId).InitialHealth;
@@ -605,17 +605,21 @@ namespace SelreNix.Core
 
             this.RedeployUnits();
 
+            // Only unit moves are replayed, since ResetBattle resets only units. Each move's unit
+            // is found from the hex it started on, as in ReplayTurnMoves.
+            int historyCount = this.MoveHistory.Count;
             for (int i = 0; i < turnNumber; i++)
             {
                 List<Move> moves = this.MoveHistory[i];
-                foreach (Move move in moves)
+                foreach (Move move in moves.Where(m => m.MoveType == MoveType.Move || m.MoveType == MoveType.Attack))
                 {
-                    this.DoMove(this.GetUnit(move.UnitInformation.Id), this.Map.GetHex(move.x, move.y));
+                    this.DoMove(this.GetUnit(this.Map.GetHex(move.x, move.y).CurrentUnit), this.Map.GetHex(move.tx, move.ty));
                 }
-                // TurnComplete adds a new history list and moves income and the current player
-                // forward during replay as well.
+                // TurnComplete moves income and the current player forward during replay as well.
+                // The history list it adds is dropped again below, so the history is kept as it was.
                 this.TurnComplete();
             }
+            this.MoveHistory.RemoveRange(historyCount, this.MoveHistory.Count - historyCount);
             // Events are switched back on before StateReset is raised, otherwise that notification
             // would be suppressed too.
             this.FireEvents = true;
@@ -853,9 +857,9 @@ namespace SelreNix.Core
 
             // Worked example: attack 10 and defence 10, both at full health, give adjusted values
             // 10 * (0.4 + 1/1.6) = 10.25 each. That makes 10.25 * 3.5 - 10.25 = 25.625, which
-            // rounds to 26. The result can be negative when defence outweighs attack, and a
-            // negative value heals the target once it is subtracted from health.
-            float result = adjustedAttacker * DamageFactor - ajdustedDefender;
+            // rounds to 26. When defence outweighs attack the damage is 0, never negative, so it
+            // cannot heal the target.
+            float result = Math.Max(0f, adjustedAttacker * DamageFactor - ajdustedDefender);
             // Splash damage to units next to the target is half the normal damage, and the halving
             // happens before rounding.
             if (isAreaDamageOnly) result /= 2;
@@ -1012,8 +1016,9 @@ namespace SelreNix.Core
             }
 
             // Splash hits every non-owned unit next to the target, including teammates. Destroyed
-            // splash victims keep their negative health.
-            if (ut.Skills.HasFlag(UnitSkill.AreaDamage))
+            // splash victims keep their negative health. An attacker killed by retaliation deals
+            // no splash.
+            if (ut.Skills.HasFlag(UnitSkill.AreaDamage) && !unit.IsDestroyed)
             {
                 foreach (var hex in this.Map.NeighboursOf(targetLocation))
                 {

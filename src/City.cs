@@ -74,8 +74,8 @@ namespace SelreNix.Core
 
         /// <summary>
         /// Population a city needs to leave each level: index Level - 1 holds that level's
-        /// threshold. Level 1 needs 2, level 2 needs 5. Past level 13 there is no entry, so a
-        /// lookup throws.
+        /// threshold. Level 1 needs 2, level 2 needs 5. Past level 13 there is no entry, so
+        /// GetLevelUpPopulation throws and growth raises no further level.
         /// </summary>
         private int[] _upgradePopulationThresholds = new int[] { 2, 5, 9, 14, 20, 27, 35, 44, 54, 65, 77, 90, 104 };
 
@@ -203,8 +203,9 @@ namespace SelreNix.Core
         {
             var unitType = UnitType.LookupUnitType(type);
             // The price is the unit cost minus this city's Workshop reduction. The city must also
-            // be below its supply cap, e.g. Level 2 allows 3 live units.
-            if (pbc.Treasure >= (UnitType.LookupUnitType(type).Cost - this.UnitPriceReduction) && this.UnitsSuppliedByCity(battle).Count < this.CurrentUnitSupplyCapacity())
+            // be below its supply cap, e.g. Level 2 allows 3 live units. A unit granted by a city
+            // upgrade is free and takes the branch below.
+            if (!IsCityUpgrade && pbc.Treasure >= (UnitType.LookupUnitType(type).Cost - this.UnitPriceReduction) && this.UnitsSuppliedByCity(battle).Count < this.CurrentUnitSupplyCapacity())
             {                
                 var unit = Unit.CreateUnit(type, pbc, this.ID, VeterancyForUnits.Contains(type));
                 battle.DeployUnit(unit, buyLocation);
@@ -302,13 +303,16 @@ namespace SelreNix.Core
 
                 // set the hexes the city owns
                 battle.Map.GetHex(this.MainHex).OwnedByCity = this.MainHex;
-                // On a recapture of a level-1 city, its hexes were never cleared, so this can add
-                // the main hex to the list again.
-                this.HexesOwnedByCity.Add(this.MainHex);
+                // A recaptured level-1 city still holds its hexes and its capture income, so
+                // neither is added again.
+                bool isFirstCapture = !this.HexesOwnedByCity.Contains(this.MainHex);
+                if (isFirstCapture)
+                    this.HexesOwnedByCity.Add(this.MainHex);
 
                 this.CaptureHexesAroundCity(pbc, battle, 1);
 
-                this.Income = this.Income + 1;
+                if (isFirstCapture)
+                    this.Income = this.Income + 1;
             }
         }
 
@@ -410,8 +414,9 @@ namespace SelreNix.Core
             {
                 this.Population += 1;
                 // Checks one person at a time so that a large bonus can raise several levels. Each
-                // level reached gives +1 income and queues one upgrade.
-                if (_upgradePopulationThresholds[this.Level - 1] <= this.Population)
+                // level reached gives +1 income and queues one upgrade; past the last threshold the
+                // city only grows in population.
+                if (this.Level <= _upgradePopulationThresholds.Length && _upgradePopulationThresholds[this.Level - 1] <= this.Population)
                 {
                     this.Level += 1;
                     this.Income = this.Income + 1;

@@ -204,11 +204,10 @@ namespace SelreNix.Core
 
                 foreach (var hex in GetSurrounding(nextHex.Hex, 1))
                 {
-                    // A hex already visited is not queued again here, so improvements found
-                    // through it later are only taken when it is dequeued a second time from
-                    // another queued entry.
+                    // A hex already visited is queued again only over a cheaper path, which then
+                    // replaces the stored one when it is dequeued.
                     var newPath = new ShortestPathHex { Hex = hex, Distance = nextHex.Distance + nextHex.Hex.MovementCost };
-                    if (!visitedDict.ContainsKey(hex.Id))
+                    if (!visitedDict.ContainsKey(hex.Id) || visitedDict[hex.Id].Distance > newPath.Distance)
                     {                            
                         if ((nextHex.Hex.HexTypeId != HexTypeId.Sea && nextHex.Hex.HexTypeId != HexTypeId.Ocean
                                 && hex.HexTypeId != HexTypeId.Sea && hex.HexTypeId != HexTypeId.Ocean)

@@ -349,7 +349,7 @@ namespace SelreNix.Core
 			string startingHexId = string.Empty;
 
 			if (battle.AllEstablishedCities.Count == 0)
-				startingHexId = possibleStartingHexes[r.Next(0, possibleStartingHexes.Count)];
+				startingHexId = possibleStartingHexes.ElementAtOrDefault(r.Next(0, possibleStartingHexes.Count));
 			else
 			{
 				// start at the edge of the world.

@@ -65,6 +65,25 @@ namespace SelreNix.Core.Tests
         }
 
         [Fact]
+        public void AiOneBuysNoUnitOnAPortHexThatIsTaken()
+        {
+            var battle = Scenario.TwoPlayers();
+            var p1 = battle.GetPlayerContext("p1");
+            battle.Capture("p1", "4:4");
+            battle.Map.GetHex("5:4").HexTypeId = HexTypeId.Sea;
+            p1.AddTechnology(TechnologyTypeId.Sailing);
+            p1.Treasure = 30;
+            Assert.True(battle.BuildImprovement(ImprovementTypeId.Port, "5:4", "p1"));
+            var sailor = Scenario.Deploy(battle, "p1", UnitTypeId.Warrior, "5:4");
+
+            new AiOne(battle, p1).PlayMoves(battle);
+
+            Assert.Equal("5:4", sailor.Location);
+            Assert.Equal(sailor.Id, battle.Map.GetHex("5:4").CurrentUnit);
+            Assert.Equal("p2", battle.CurrentPlayer);
+        }
+
+        [Fact]
         public void AiTwoAttacksTheWeakestCapturesMovesBuysAndEndsItsTurn()
         {
             var battle = Scenario.TwoPlayers();

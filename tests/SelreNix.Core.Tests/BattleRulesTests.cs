@@ -93,7 +93,25 @@ namespace SelreNix.Core.Tests
             Assert.Equal(13, Battle.GetBattleDamage(10, 10, 10, 10, 10, 10, true));
             Assert.Equal(5, Battle.GetBattleDamage(2, 10, 10, 2, 10, 10, false));
             Assert.Equal(1, Battle.GetBattleDamage(2, 1, 10, 2, 10, 10, false));
-            Assert.True(Battle.GetBattleDamage(1, 10, 10, 10, 10, 10, false) < 0);
+            // Defence far above the attack gives no damage, never a heal.
+            Assert.Equal(0, Battle.GetBattleDamage(1, 10, 10, 10, 10, 10, false));
+        }
+
+        [Fact]
+        public void AreaDamageAttackerKilledByRetaliationDealsNoSplash()
+        {
+            var battle = Scenario.TwoPlayers();
+            var catapult = Scenario.Deploy(battle, "p1", UnitTypeId.Catapult, "4:4");
+            catapult.Health = 1;
+            var target = Scenario.Deploy(battle, "p2", UnitTypeId.Warrior, "5:4");
+            var beside = Scenario.Deploy(battle, "p2", UnitTypeId.Warrior, "6:4");
+
+            battle.DoMove(catapult, battle.Map.GetHex("5:4"));
+
+            Assert.True(catapult.IsDestroyed);
+            Assert.Null(battle.Map.GetHex("4:4").CurrentUnit);
+            Assert.True(target.Health < 10);
+            Assert.Equal(10, beside.Health);
         }
 
         [Fact]
@@ -202,6 +220,9 @@ namespace SelreNix.Core.Tests
             Scenario.Deploy(battle, "p1", UnitTypeId.Warrior, "7:7");
             Assert.Same(enemyCapital, battle.Capture("p1", "7:7"));
             Assert.Equal("p1", enemyCapital.OwnedByPlayer);
+            // A captured level-1 city keeps its income and lists each of its hexes once.
+            Assert.Equal(2, enemyCapital.Income);
+            Assert.Equal(enemyCapital.HexesOwnedByCity.Distinct(), enemyCapital.HexesOwnedByCity);
             Assert.Empty(p2.Cities);
             Assert.Equal(3, p1.Cities.Count);
 
@@ -339,6 +360,35 @@ namespace SelreNix.Core.Tests
             Assert.Equal(points + 10, p1.VictoryPoints);
             Assert.Empty(city.GetCurrentlyAvailableUpgrades(p1));
             Assert.Throws<InvalidOperationException>(() => battle.UpgradeCity("4:4", "p1", CityUpgradeTypeId.IncomeGrowth1));
+
+            // Past the last threshold a city grows in population only.
+            city.Level = 14;
+            city.Population = 104;
+            battle.Map.GetHex("4:5").Resource = ResourceTypeId.Deer;
+            Assert.True(battle.BuildImprovement(ImprovementTypeId.HuntDeer, "4:5", "p1"));
+            Assert.Equal(14, city.Level);
+            Assert.Equal(105, city.Population);
+        }
+
+        [Fact]
+        public void UpgradeUnitsAndTheLeaderAreGrantedFree()
+        {
+            var battle = Scenario.TwoPlayers();
+            var p2 = battle.GetPlayerContext("p2");
+            var capital = battle.Capture("p2", "4:4");
+            p2.Treasure = 20;
+            p2.AddTechnology(TechnologyTypeId.Hunting);
+            battle.Map.GetHex("5:4").Resource = ResourceTypeId.Deer;
+            capital.Level = 2;
+            capital.Population = 4;
+            battle.BuildImprovement(ImprovementTypeId.HuntDeer, "5:4", "p2");
+            Assert.Equal(3, capital.Level);
+
+            battle.UpgradeCity("4:4", "p2", CityUpgradeTypeId.BonusUnitWar1);
+
+            Assert.Equal(18, p2.Treasure);
+            Assert.Equal(new[] { UnitTypeId.LeaderRed, UnitTypeId.Horseman }, p2.Units.Select(u => u.UnitTypeId));
+            Assert.True(capital.LeaderSpawned);
         }
 
         [Fact]
@@ -442,6 +492,37 @@ namespace SelreNix.Core.Tests
             free.Capture("p2", "2:2");
             Assert.True(free.IsBattleConcluded(out winner));
             Assert.Equal("p2", winner);
+        }
+
+        [Fact]
+        public void ResetBattleRevivesUnitsAndSyncKeepsTheHistory()
+        {
+            var battle = Scenario.TwoPlayers();
+            var attacker = Scenario.Deploy(battle, "p1", UnitTypeId.Warrior, "4:4");
+            var defender = Scenario.Deploy(battle, "p2", UnitTypeId.Warrior, "5:4");
+            defender.Health = 3;
+            battle.DoMove(attacker, battle.Map.GetHex("5:4"));
+            Assert.True(defender.IsDestroyed);
+
+            battle.ResetBattle();
+
+            Assert.False(defender.IsDestroyed);
+            Assert.Equal(10, defender.Health);
+            Assert.All(battle.Units, u => Assert.Null(u.Location));
+            Assert.Null(battle.Map.GetHex("5:4").CurrentUnit);
+
+            // A history of purchases only is synced on a battle with no units on the map.
+            var synced = Scenario.TwoPlayers();
+            synced.DoMove(new Move { MoveType = MoveType.BuyTechnology, Technology = TechnologyTypeId.HorseRiding, PlayerId = "p1" });
+            synced.TurnComplete();
+            int reset = 0;
+            synced.EventHandlers += (sender, e) => { if (e.Type == BattleEventType.StateReset) reset = e.ResetTurnNumber; };
+
+            synced.SyncToState(1);
+
+            Assert.Equal(1, reset);
+            Assert.Equal(2, synced.CurrentTurnNumber);
+            Assert.Equal(2, synced.MoveHistory.Count);
         }
 
         [Fact]

@@ -78,6 +78,19 @@ namespace SelreNix.Core.Tests
         }
 
         [Fact]
+        public void PathCostIsTheCheapestEvenOverMoreSteps()
+        {
+            var map = MapBuilder.BuildEmptyMap(10, 10);
+            map.GetHex("3:3").HexTypeId = HexTypeId.Mountains;
+            map.GetHex("2:3").HexTypeId = HexTypeId.Mountains;
+
+            var costs = map.BFS(map.GetHex("4:4"), UnitBaseType.Land);
+
+            // Over the mountain at 3:3 it costs 1 + 3; round it by 4:3 and 4:2, 1 + 1 + 1.
+            Assert.Equal(3f, costs[map.GetHex("3:2")]);
+        }
+
+        [Fact]
         public void NetworkBattleSeatsOnlyTheHost()
         {
             var map = MapBuilder.GenerateTerrain(MapSize.Small, MapType.Continents, CityType.Normal, MapClimate.Normal, MapResources.Normal);
