@@ -2,6 +2,7 @@ using SelreNix.Core.Client;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 
 namespace SelreNix.Core
@@ -91,15 +92,15 @@ namespace SelreNix.Core
         /// <summary>
         /// Blocking loop. First it polls every 2 seconds until a battle is joined, then every 0.5
         /// seconds it checks started battles and plays a turn wherever this player is current. Stop
-        /// only takes effect between iterations, so a turn that is in progress or a join poll
-        /// finishes first.
+        /// takes effect between iterations, so a turn that is in progress or a join poll finishes
+        /// first; it also ends the wait for a battle to join.
         /// </summary>
         public void Play()
         {
             _play = true;
             while(_play)
             {
-                while (!_joinedGame)
+                while (_play && !_joinedGame)
                 {
                     GameClient.GetBattleList(GameClient.PlayerId);
                     // Only the first battle in AllPlayerBattles is considered, and only when this
@@ -112,7 +113,14 @@ namespace SelreNix.Core
                     }
                     Thread.Sleep(2000);
                 }
-                foreach (Battle battle in ListBattles())
+                // The client's polling thread adds started battles under the list's lock, so a
+                // copy taken under it is played.
+                List<Battle> battles;
+                lock (GameClient.CurrentBattles)
+                {
+                    battles = ListBattles().ToList();
+                }
+                foreach (Battle battle in battles)
                 {
                     if (battle.Started)
                     {

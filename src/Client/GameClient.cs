@@ -144,10 +144,14 @@ namespace SelreNix.Core.Client
             Log.LogInfo("Client started for " + _playerId);
             while (!_gameFinished)
             {
-                // Each GetBattleState call posts synchronously and its BattleState callback can
-                // add to _currentBattleIds during this enumeration, which would then throw
-                // InvalidOperationException.
-                foreach (var battleID in _currentBattleIds)
+                // A BattleState callback on another thread can add to _currentBattleIds, so this
+                // round polls a copy taken under the list's lock.
+                List<string> battleIds;
+                lock (_currentBattleIds)
+                {
+                    battleIds = _currentBattleIds.ToList();
+                }
+                foreach (var battleID in battleIds)
                 {
                     Log.LogInfo("Get Battle State " + _playerId);
                     GetBattleState(battleID, _playerId);
@@ -188,10 +192,13 @@ namespace SelreNix.Core.Client
         {
             try
             {
-                if (!_currentBattleIds.Contains(serverBattle.Id))
+                lock (_currentBattleIds)
                 {
-                    _currentBattleIds.Add(serverBattle.Id);
-                    RaiseBattleCreated(serverBattle);
+                    if (!_currentBattleIds.Contains(serverBattle.Id))
+                    {
+                        _currentBattleIds.Add(serverBattle.Id);
+                        RaiseBattleCreated(serverBattle);
+                    }
                 }
 
                 lock (CurrentServerBattleState)
@@ -414,7 +421,7 @@ namespace SelreNix.Core.Client
         {
             if (MacroEventHandlers != null)
             {
-                MacroEventHandlers(this, new MacroEventArgs { Type = MacroEventType.RegisterNamedChallengeCompleted, Success = true });
+                MacroEventHandlers(this, new MacroEventArgs { Type = MacroEventType.RegisterNamedChallengeCompleted, Success = result.Success });
             }
         }
 
@@ -422,7 +429,7 @@ namespace SelreNix.Core.Client
         {
             if (MacroEventHandlers != null)
             {
-                MacroEventHandlers(this, new MacroEventArgs { Type = MacroEventType.RespondToChallengeCompleted, Success = true });
+                MacroEventHandlers(this, new MacroEventArgs { Type = MacroEventType.RespondToChallengeCompleted, Success = result.Success });
             }
         }
         #endregion

@@ -75,17 +75,25 @@ namespace SelreNix.Core.Client
 
         /// <summary>
         /// Reads the first line as the message code and the rest of the stream as the body, so this
-        /// path keeps newlines inside the body.
+        /// path keeps newlines inside the body. An error status or a failed connection is logged
+        /// here, since no caller waits on this callback to see the exception.
         /// </summary>
         private void PostCompleted(IAsyncResult asynchronousResult)
         {
             HttpWebRequest webRequest = (HttpWebRequest)asynchronousResult.AsyncState;
-            HttpWebResponse response = (HttpWebResponse)webRequest.EndGetResponse(asynchronousResult);
-            using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
+            try
             {
-                var msgCode = (MessageCode)int.Parse(streamReader.ReadLine());
-                var body = streamReader.ReadToEnd();
-                _gameClient.ProcessMessage(msgCode, body);
+                HttpWebResponse response = (HttpWebResponse)webRequest.EndGetResponse(asynchronousResult);
+                using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
+                {
+                    var msgCode = (MessageCode)int.Parse(streamReader.ReadLine());
+                    var body = streamReader.ReadToEnd();
+                    _gameClient.ProcessMessage(msgCode, body);
+                }
+            }
+            catch (WebException ex)
+            {
+                Log.LogInfo("SendMessage to " + webRequest.RequestUri + " failed: " + ex.Message, LogLevel.Error);
             }
         }
 

@@ -4,6 +4,8 @@ using SelreNix.Core.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -118,6 +120,12 @@ namespace SelreNix.Core.Tests
             Assert.Equal(BattleType.Challenge1vs1, battle.BattleType);
             Assert.Equal(ann.PlayerId, Assert.Single(battle.Players).OwningPlayerId);
             Assert.Equal(bob.PlayerId, battle.NextChallenger());
+
+            // The declined challenge is gone, so answering it again fails.
+            var responses = new List<bool>();
+            bob.MacroEventHandlers += (sender, e) => { if (e.Type == MacroEventType.RespondToChallengeCompleted) responses.Add(e.Success); };
+            bob.RespondToChallenge(anonymous.Id, true);
+            Assert.Equal(new[] { false }, responses);
         }
 
         [Fact]
@@ -191,6 +199,22 @@ namespace SelreNix.Core.Tests
         }
 
         [Fact]
+        public void BotWaitingForABattleStopsOnStop()
+        {
+            var ann = Player("Ann");
+            var polled = new ManualResetEventSlim();
+            ann.MacroEventHandlers += (sender, e) => { if (e.Type == MacroEventType.GetBattleListCompleted) polled.Set(); };
+            var bot = new FullyAutomatedPlayer(ann, KingdomTypeId.Blue, 1);
+            var play = new Thread(bot.Play) { IsBackground = true };
+            play.Start();
+            Assert.True(polled.Wait(TimeSpan.FromSeconds(10)));
+
+            bot.Stop();
+
+            Assert.True(play.Join(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public void MessageSentThroughTheCallbackPathReachesTheClient()
         {
             var client = new GameClient(_server.Url, 100);
@@ -202,6 +226,16 @@ namespace SelreNix.Core.Tests
 
             Assert.True(SpinWait.SpinUntil(() => client.PlayerId != null, TimeSpan.FromSeconds(10)));
             Assert.Equal(id, client.PlayerId);
+
+            // With no server on the port, the failure is logged and the process goes on.
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var failures = new List<string>();
+            Log.AddLogger(msg => { lock (failures) { if (msg.Contains(closedPort.ToString())) failures.Add(msg); } });
+            new MessageClient(client, "http://localhost:" + closedPort + "/api/messages").SendMessage(MessageCode.PING);
+            Assert.True(SpinWait.SpinUntil(() => { lock (failures) { return failures.Count > 0; } }, TimeSpan.FromSeconds(10)));
         }
     }
 }
