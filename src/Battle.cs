@@ -593,8 +593,8 @@ namespace SelreNix.Core
         }
 
         /// <summary>
-        /// Rebuilds the state by resetting units and replaying each turn's moves up to the given
-        /// turn with events off, then raises a single StateReset.
+        /// Rebuilds the state by resetting units and replaying each turn's unit moves up to the
+        /// given turn with events off, then raises a single StateReset.
         /// </summary>
         public void SyncToState(int turnNumber)
         {
