@@ -170,7 +170,7 @@ namespace SelreNix.Core.Client
 
         public void CreateBattle(string playerId, int turns, int numberOfPlayers, BattleType battleType, KingdomTypeId kingdom, Dictionary<string,string> challengedPlayers, MapSettings mapSettings)
         {
-            var score = new SelreNix.Core.Models.CreateBattle
+            var createBattle = new SelreNix.Core.Models.CreateBattle
             {
                 PlayerId = playerId,
                 Turns = turns,
@@ -181,7 +181,7 @@ namespace SelreNix.Core.Client
                 MapSettings = mapSettings
             };
 
-            var msg = SerializationUtils.Deflate(score);
+            var msg = SerializationUtils.Deflate(createBattle);
             
             _messageClient.SendMessageAsync(MessageCode.CreateBattle, msg);
         }
@@ -255,68 +255,68 @@ namespace SelreNix.Core.Client
 
         public void RegisterPlayer(string playerId, string password,string displayName)
         {
-            var getStateSummary = new RegisterPlayer
+            var registerPlayer = new RegisterPlayer
             {
                 PlayerId = playerId,
                 Password = password,
                 DisplayName = displayName
 
             };
-            var msg = SerializationUtils.Deflate(getStateSummary);
+            var msg = SerializationUtils.Deflate(registerPlayer);
             _messageClient.SendMessageAsync(MessageCode.RegisterPlayer, msg);
         }
 
         public void Logon(string playerId, string password)
         {
-            var getStateSummary = new LogonPlayer
+            var logonPlayer = new LogonPlayer
             {
                 PlayerId = playerId,
                 Password = password
             };
-            var msg = SerializationUtils.Deflate(getStateSummary);
+            var msg = SerializationUtils.Deflate(logonPlayer);
             _messageClient.SendMessageAsync(MessageCode.Logon, msg);
         }
 
         public void Logoff(string playerId, string cookie)
         {
-            var getStateSummary = new LogoffPlayer
+            var logoffPlayer = new LogoffPlayer
             {
                 PlayerId = playerId,
                 Cookie = cookie
             };
-            var msg = SerializationUtils.Deflate(getStateSummary);
+            var msg = SerializationUtils.Deflate(logoffPlayer);
             _messageClient.SendMessageAsync(MessageCode.Logoff, msg);
         }
 
         public void RegisterAnonChallenge(string playerId, string cookie)
         {
-            var getStateSummary = new RegisterAnonChallenge
+            var registerAnonChallenge = new RegisterAnonChallenge
             {
                 PlayerId = playerId,
                 Cookie = cookie
             };
-            var msg = SerializationUtils.Deflate(getStateSummary);
+            var msg = SerializationUtils.Deflate(registerAnonChallenge);
             _messageClient.SendMessageAsync(MessageCode.RegisterAnonChallenge, msg);
         }
 
         public void RegisterNamedChallenge(string playerId, string friendId)
         {
-            var getStateSummary = new RegisterNamedChallenge
+            var registerNamedChallenge = new RegisterNamedChallenge
             {
                 PlayerId = playerId,
                 OtherPlayer = friendId
             };
-            var msg = SerializationUtils.Deflate(getStateSummary);
+            var msg = SerializationUtils.Deflate(registerNamedChallenge);
             _messageClient.SendMessageAsync(MessageCode.RegisterNamedChallenge, msg);
         }
 
         public void GetBattleList(string playerId)
         {
-            var getStateSummary = new GetBattleList
+            var getBattleList = new GetBattleList
             {
                 PlayerId = playerId,
             };
-            var msg = SerializationUtils.Deflate(getStateSummary);
+            var msg = SerializationUtils.Deflate(getBattleList);
             _messageClient.SendMessageAsync(MessageCode.ListBattles, msg);
         }
 
@@ -324,46 +324,46 @@ namespace SelreNix.Core.Client
 
         public void GetChallengesList(string playerId)
         {
-            var getStateSummary = new GetChallengeList
+            var getChallengeList = new GetChallengeList
             {
                 PlayerId = playerId
             };
-            var msg = SerializationUtils.Deflate(getStateSummary);
+            var msg = SerializationUtils.Deflate(getChallengeList);
             _messageClient.SendMessageAsync(MessageCode.ListChallenges, msg);
         }
 
         public void RespondToChallenge(string challengeId, bool accepted)
         {
-            var getStateSummary = new RespondToChallenge
+            var respondToChallenge = new RespondToChallenge
             {
                 ChallengeId = challengeId,
                 Accepted = accepted
             };
-            var msg = SerializationUtils.Deflate(getStateSummary);
+            var msg = SerializationUtils.Deflate(respondToChallenge);
             _messageClient.SendMessageAsync(MessageCode.RespondToChallenge, msg);
         }
 
 
         public void AddFriend(string playerId, string cookie, string friendEmail)
         {
-            var getStateSummary = new AddFriend
+            var addFriend = new AddFriend
             {
                 PlayerId = playerId,
                 Cookie = cookie,
                 FriendEmail = friendEmail
             };
-            var msg = SerializationUtils.Deflate(getStateSummary);
+            var msg = SerializationUtils.Deflate(addFriend);
             _messageClient.SendMessageAsync(MessageCode.AddFriend, msg);
         }
 
 
         public void GetFriends(string playerId)
         {
-            var getStateSummary = new GetFriends
+            var getFriends = new GetFriends
             {
                 PlayerId = playerId,
             };
-            var msg = SerializationUtils.Deflate(getStateSummary);
+            var msg = SerializationUtils.Deflate(getFriends);
             _messageClient.SendMessageAsync(MessageCode.GetFriends, msg);
         }
 
