@@ -1123,8 +1123,8 @@ namespace SelreNix.Core
         /// </summary>
         public Unit BuildUnit(UnitTypeId type, string playerId, string hexId, bool isCityUpgrade, bool doNotSendOverNetwork)
         {
+            Unit occupyingUnit = null;
             Unit newUnit = null;
-            Unit randomDisplacement = null;
             PlayerBattleContext pc = GetPlayerContext(playerId);
             Hex hex = this.Map.GetHex(hexId);
             // Throws if the hex does not belong to one of this player's cities.
@@ -1133,30 +1133,30 @@ namespace SelreNix.Core
             // Does the current hex already contain a unit?.
             if (!string.IsNullOrEmpty(hex.CurrentUnit))
             {
-                newUnit = GetUnit(hex.CurrentUnit);
+                occupyingUnit = GetUnit(hex.CurrentUnit);
             }
 
-            if (newUnit != null)
+            if (occupyingUnit != null)
             {
-                var moves = this.GetValidUnitMoves(newUnit);
+                var moves = this.GetValidUnitMoves(occupyingUnit);
                 if (moves.Count > 0)
                 {
                     this.MoveUnit(
-                        newUnit,
+                        occupyingUnit,
                         moves[0], false, doNotSendOverNetwork);
-                    randomDisplacement = city.BuyUnit(pc, this, type, hex, isCityUpgrade);
+                    newUnit = city.BuyUnit(pc, this, type, hex, isCityUpgrade);
                 }
             }
             else
             {
-                randomDisplacement = city.BuyUnit(pc, this, type, hex, isCityUpgrade);
+                newUnit = city.BuyUnit(pc, this, type, hex, isCityUpgrade);
             }
 
             
             // Raise an event regarding the new unit.
-            if (randomDisplacement != null)
+            if (newUnit != null)
             {
-                BonusResult bonus = this.GetUnitBonus(randomDisplacement, null);
+                BonusResult bonus = this.GetUnitBonus(newUnit, null);
                 Move m = new Move()
                 {
                     Hexid = hexId,
@@ -1166,16 +1166,16 @@ namespace SelreNix.Core
                     DoNotSendOverNetwork = doNotSendOverNetwork,
                     UnitInformation = new UnitInformation
                     {
-                        UnitTypeId = randomDisplacement.UnitTypeId,
-                        IsEmbarked = randomDisplacement.IsEmbarked,
-                        Health = randomDisplacement.Health,
+                        UnitTypeId = newUnit.UnitTypeId,
+                        IsEmbarked = newUnit.IsEmbarked,
+                        Health = newUnit.Health,
                         DefensiveMultiplier = bonus.DefensiveMultiplier
                     }
                 };
 
                 this.RaiseBuildUnitEvent(m);
             }
-            return randomDisplacement;
+            return newUnit;
         }
 
         public bool BuildImprovement(ImprovementTypeId improvementTypeId, string hexId, string playerId)
@@ -1417,20 +1417,20 @@ namespace SelreNix.Core
 
             // Sorts players ascending by capital count, then by victory points. The earlier
             // capitals query is not used.
-            var query2 = from player in this.Players
-                         orderby (from city in player.Cities
-                                  where city.Value.IsCapital
-                                  select city).Count(), player.VictoryPoints
-                         select player;
-            return query2.ToList();
+            var orderedPlayers = from player in this.Players
+                                 orderby (from city in player.Cities
+                                          where city.Value.IsCapital
+                                          select city).Count(), player.VictoryPoints
+                                 select player;
+            return orderedPlayers.ToList();
         }
 
         public List<PlayerBattleContext> PlayerCitiesOrdered()
         {
-            var query2 = from player in this.Players
-                         orderby player.Cities.Count(), player.VictoryPoints
-                         select player;
-            return query2.ToList();
+            var orderedPlayers = from player in this.Players
+                                 orderby player.Cities.Count(), player.VictoryPoints
+                                 select player;
+            return orderedPlayers.ToList();
         }
 
         private int MostPoints(out string playerId)

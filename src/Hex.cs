@@ -64,12 +64,12 @@ namespace SelreNix.Core
         /// </summary>
         public void DiscoverHex(string playerId, Battle battle)
         {
-            List<string> teams = battle.GetTeam(playerId);
-            foreach(string team in teams)
+            List<string> team = battle.GetTeam(playerId);
+            foreach(string teamPlayerId in team)
             {
                 // The check keeps ids unique, so discovering a tile again adds nothing.
-                if (!DiscoveredByPlayer(team))
-                    DiscoveredByPlayers.Add(team);
+                if (!DiscoveredByPlayer(teamPlayerId))
+                    DiscoveredByPlayers.Add(teamPlayerId);
             }
         }
 

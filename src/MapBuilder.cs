@@ -328,8 +328,8 @@ namespace SelreNix.Core
 					availableKingdomsRemaining.Add(kingdom);
 			}
 
-			int randomStartingCityIndex = r.Next(availableKingdomsRemaining.Count);
-			return availableKingdomsRemaining[randomStartingCityIndex];
+			int randomKingdomIndex = r.Next(availableKingdomsRemaining.Count);
+			return availableKingdomsRemaining[randomKingdomIndex];
 		}
 
 		public static void RandomStartingCityForPlayer(PlayerBattleContext player, Battle battle)
