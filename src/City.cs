@@ -205,7 +205,7 @@ namespace SelreNix.Core
             // The price is the unit cost minus this city's Workshop reduction. The city must also
             // be below its supply cap, e.g. Level 2 allows 3 live units. A unit granted by a city
             // upgrade is free and takes the branch below.
-            if (!IsCityUpgrade && pbc.Treasure >= (UnitType.LookupUnitType(type).Cost - this.UnitPriceReduction) && this.UnitsSuppliedByCity(battle).Count < this.CurrentUnitSupplyCapacity())
+            if (!IsCityUpgrade && pbc.Treasure >= (unitType.Cost - this.UnitPriceReduction) && this.UnitsSuppliedByCity(battle).Count < this.CurrentUnitSupplyCapacity())
             {                
                 var unit = Unit.CreateUnit(type, pbc, this.ID, VeterancyForUnits.Contains(type));
                 battle.DeployUnit(unit, buyLocation);
@@ -222,10 +222,9 @@ namespace SelreNix.Core
             }
             else if (IsCityUpgrade == true)
             {
-                var buyCost = UnitType.LookupUnitType(type);
                 var unit = Unit.CreateUnit(type, pbc, this.ID, VeterancyForUnits.Contains(type));
                 battle.DeployUnit(unit, buyLocation);
-                if (buyCost.PurchaseType == UnitPurchaseType.LeaderCityBonus)
+                if (unitType.PurchaseType == UnitPurchaseType.LeaderCityBonus)
                     LeaderSpawned = true;
                 unit.FinishedAttack = true;
                 unit.FinishedMove = true;
