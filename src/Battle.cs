@@ -404,7 +404,6 @@ namespace SelreNix.Core
             List<Hex> moves = new List<Hex>();
 
             PlayerBattleContext pbc = GetPlayerContext(unit.OwningPlayer);
-            UnitType ut = UnitType.LookupUnitType(unit.UnitTypeId);
             this.GetValidUnitMoves(
                 this.Map.GetHex(unit.Location),
                 this.Map.NeighboursOf(this.Map.GetHex(unit.Location)).ToList(),
@@ -895,8 +894,6 @@ namespace SelreNix.Core
         public AttackInfo GetAttackInfo(Unit unit, Unit target)
         {
             AttackInfo attackInfo = new AttackInfo();
-            var unitLocation = this.Map.GetHex(unit.Location);
-            var targetLocation = this.Map.GetHex(target.Location);
             attackInfo.Attacker = unit;
             attackInfo.Defender = target;
             attackInfo.BattleResult = this.GetBattleResult(unit, target, false);
@@ -1411,12 +1408,7 @@ namespace SelreNix.Core
 
         public List<PlayerBattleContext> PlayerCapitalsOrdered()
         {
-            var query = from city in AllEstablishedCities
-                        where city.Value.IsCapital
-                        select city;
-
-            // Sorts players ascending by capital count, then by victory points. The earlier
-            // capitals query is not used.
+            // Sorts players ascending by capital count, then by victory points.
             var orderedPlayers = from player in this.Players
                                  orderby (from city in player.Cities
                                           where city.Value.IsCapital
@@ -1508,7 +1500,6 @@ namespace SelreNix.Core
             // Give income
             // setup for next turn.
             PlayerBattleContext previousPlayer = this.GetPlayerContext(this.CurrentPlayer);
-            int previousNumber = this.CurrentTurnNumber;
 
             // The counter moves forward before healing and the win check, so the turn-limit tests
             // see the new number.

@@ -34,8 +34,7 @@ namespace SelreNix.Core
         /// <returns></returns>
         public Battle LoadBattle(string data)
         {
-            var obj = SerializationUtils.Inflate<Battle>(data);
-            return obj;
+            return SerializationUtils.Inflate<Battle>(data);
         }
         /// <summary>
         /// From battle object to compressed string

@@ -405,9 +405,6 @@ namespace SelreNix.Core
         /// <param name="PopulationGrowth"></param>
         private void GrowPopulation(int PopulationGrowth)
         {
-            // This list is never used.
-            List<string> improvementsDiscovered = new List<string>();
-
             // growing the city up to the required level
             for (int i = 0; i < PopulationGrowth; i++)
             {

@@ -12,8 +12,7 @@ namespace SelreNix.Core
 		{
 			// Picks from the first five real unit types only, 1 to 5; 0 is None.
 			UnitTypeId randomUnit = (UnitTypeId)Random.Next(1, 6);
-			Unit newUnit = Unit.CreateUnit(randomUnit, pbc, suppliedByCity, false);
-			return newUnit;
+			return Unit.CreateUnit(randomUnit, pbc, suppliedByCity, false);
 		}
 
 		public static UnitTypeId GetRandomUnitTypeIdForCity(PlayerBattleContext pbc, UnitPurchaseType unitPurchaseType)

@@ -14,7 +14,6 @@ namespace SelreNix.Core
 		public static IEnumerable<string> GetSavedObjects(string folderName)
 		{
 			var dir = new DirectoryInfo(folderName);
-			List<string> allSavedBattles = new List<string>();
 
 			if (!dir.Exists)
 				throw new Exception("No such folder " + folderName);

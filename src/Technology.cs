@@ -14,8 +14,6 @@ namespace SelreNix.Core
         /// </summary>
         public static bool IsTechnologyAvailableForPurchase(PlayerBattleContext pbc, TechnologyTypeId tech)
         {
-            TechnologyType tt = TechnologyType.LookupTechnologyType(tech);
-
             return CurrentPriceOfTechnology(pbc, tech) <= pbc.Treasure && IsTechnologyUnlocked(pbc, tech) && (!pbc.Technologies.Contains(tech));
         }
 
