@@ -846,12 +846,12 @@ namespace SelreNix.Core
         {
             // The health factor is a ratio in the 0..1 range. A maxHealth of zero divides by zero
             // and yields Infinity or NaN, and the decimal cast below then throws.
-            float attackerHealthFactor = (float)health / (float)maxHealth;
+            float attackerHealthFactor = (float)health / maxHealth;
             // Effectiveness scales from 0.4 at zero health up to 0.4 + 1/1.6 = 1.025 at full
             // health, so a wounded unit still keeps 40% of its strength.
             float adjustedAttacker = attackStrenght * (0.4f + attackerHealthFactor / 1.6f);
 
-            float defenderHealthFactor = (float)defenceHealth / (float)defenceMaxHealth;
+            float defenderHealthFactor = (float)defenceHealth / defenceMaxHealth;
             float ajdustedDefender = defenceStrenght * (0.4f + defenderHealthFactor / 1.6f);
 
             // Worked example: attack 10 and defence 10, both at full health, give adjusted values
