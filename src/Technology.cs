@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SelreNix.Core
 {
@@ -27,10 +28,10 @@ namespace SelreNix.Core
             TechnologyType tt = TechnologyType.LookupTechnologyType(tech);
             // Intersect yields the owned prerequisites; one match is enough, so Archery opens with
             // either MountainClimbing or Farming.
-            var dependenciesFulfilled = System.Linq.Enumerable.Intersect(pbc.Technologies, tt.UnlockedByTechnologies);
+            var dependenciesFulfilled = pbc.Technologies.Intersect(tt.UnlockedByTechnologies);
             // A tech with an empty UnlockedByTechnologies list, such as a kingdom starting tech,
             // is never unlocked by this test.
-            bool isUnlocked = System.Linq.Enumerable.Count(dependenciesFulfilled) > 0 || (tt.UnlockedByTechnologies.Contains(TechnologyTypeId.Starting));
+            bool isUnlocked = dependenciesFulfilled.Count() > 0 || (tt.UnlockedByTechnologies.Contains(TechnologyTypeId.Starting));
 
             return isUnlocked;
         }
