@@ -690,10 +690,11 @@ namespace SelreNix.Core
 
             HexType ht = HexType.LookupHexType(target.HexTypeId);
             int realLineOfSight = ht.LineOfSight;
-            // Scouting units see at least 2 hexes, whatever the terrain's line of sight is.
+            // Scouting units see at least ScoutingSight hexes, whatever the terrain's line of
+            // sight is.
             if (ut.Skills.HasFlag(UnitSkill.Scouting))
-                if (2 > realLineOfSight)
-                    realLineOfSight = 2;
+                if (UnitType.ScoutingSight > realLineOfSight)
+                    realLineOfSight = UnitType.ScoutingSight;
 
             DiscoverHexes(target, realLineOfSight, unit.OwningPlayer);
 
