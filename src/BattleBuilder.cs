@@ -23,8 +23,8 @@ namespace SelreNix.Core
         public BattleBuilder(string mapsRoot)
         {
             _mapsRoot = mapsRoot;
-            // Path of a small map file under the maps root. It is only built here and not read by
-            // any method shown.
+            // Path of a small map file under the maps root. It is only built here; no method reads
+            // it.
             _smallTestMap = _mapsRoot + Path.DirectorySeparatorChar + $"small.map";
         }
         /// <summary>

@@ -39,8 +39,7 @@ namespace SelreNix.Core
 	}
 
 	/// <summary>
-	/// Farmland is created but never added to the table, so LookupResourceType(Farmland) and
-	/// LookupResourceType(None) throw KeyNotFoundException.
+	/// None has no entry in the table, so LookupResourceType(None) throws KeyNotFoundException.
 	/// </summary>
 	public class ResourceType
 	{
